@@ -904,8 +904,7 @@ public class Game : MonoBehaviour
         }
         level.UpdateVisual();
 
-        // No new stateStack is seeded here, so reset and undo still refer to the snapshots of the
-        // level that was left.
+        stateStack = new List<string> { GetState() };
         gameMode = GameMode.play;
         
     }
