@@ -15,11 +15,11 @@ public class AmbientStars : MonoBehaviour
 
 
         float normalizedStarCnt = 1;
-        if (currentTurn >= 0 && maxTurn > 0)
+        if (currentTurn >= 0 && maxTurn > 1)
         {
             // Turn 1 or below gives zero stars and turn maxTurn gives the full count. With maxTurn
-            // 11, turn 6 gives 5/10, so 50 stars. Negative turns or a non-positive maxTurn keep
-            // the full sky.
+            // 11, turn 6 gives 5/10, so 50 stars. Negative turns or a maxTurn below 2 keep the
+            // full sky.
             normalizedStarCnt = (Mathf.Max(currentTurn, 1)-1f) / (maxTurn-1f);
         }
         int wantedStarCnt = Mathf.RoundToInt(normalizedStarCnt * maxStarCnt);

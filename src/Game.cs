@@ -808,6 +808,7 @@ public class Game : MonoBehaviour
         {
             level[cursor.currentPos].text = signText.text;
             level.UpdateVisual();
+            saved = false;
         }
     }
 
@@ -826,6 +827,7 @@ public class Game : MonoBehaviour
                 level.maxTurnCnt = turnCnt;
                 level.turnCnt = turnCnt;
                 level.UpdateVisual();
+                saved = false;
 
                 // Writing back the clamped value shows what was stored, for example "-5" becomes
                 // "-1".

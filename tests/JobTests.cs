@@ -79,6 +79,8 @@ public class JobTests : SceneTest
         Run("set turnCntText 8\nclick OnTurnCntTextChanged\nset turnCntText ten\nclick OnTurnCntTextChanged");
         Assert.Equal(8, game.level.turnCnt);
         Assert.Equal("", game.turnCntText.text);
+        Run("set turnCntText 1\nclick OnTurnCntTextChanged");
+        Assert.Contains("stars: 100", Host.Show());
         Run("set levelCoreDropdown None\nclick OnLevelCoreChanged\nset levelSunDropdown Night\nclick OnLevelSunChanged");
         Assert.Equal(Level.CoreType.None, game.level.coreType);
         Assert.Contains("SunNight", Host.Show());
@@ -193,6 +195,10 @@ public class JobTests : SceneTest
         Run("click OnMainMenuConfirmPress");
         Assert.Equal(Game.GameMode.menu, game.gameMode);
         Assert.DoesNotContain("Solid", Host.Show());
+        Run("click OnNewLevelPress\npress Alpha5\nset levelNameToSave Mine\nclick OnSavePress\nset signText Hi\nclick OnSignTextChanged\nclick OnMainMenuPress");
+        Assert.Contains("[confirmQuit]", Host.Show());
+        Run("click OnSaveForcedPress\nset turnCntText 3\nclick OnTurnCntTextChanged\nclick OnMainMenuPress");
+        Assert.Contains("[confirmQuit]", Host.Show());
     }
 
     [Fact]
