@@ -496,7 +496,7 @@ public class BlockContents
         {
             return;
         }
-        bool isWin = WinInfo.GetWinWromFile(level.official, this.text);
+        bool isWin = WinInfo.GetWinFromFile(level.official, this.text);
         if (!isWin)
         {
             return;

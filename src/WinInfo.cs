@@ -110,7 +110,7 @@ public class WinInfo
         winInfo.SaveWinInfo();
     }
 
-    public static bool GetWinWromFile(bool isOfficial, string name)
+    public static bool GetWinFromFile(bool isOfficial, string name)
     {
         WinInfo winInfo = LoadWinInfo();
         return winInfo.GetWon(isOfficial, name);

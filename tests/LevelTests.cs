@@ -76,8 +76,8 @@ public class LevelTests : SceneTest
     public void WinsAreRecordedPerOfficialFlagAndName()
     {
         WinInfo.AddWinToFile(true, "Level1");
-        Assert.True(WinInfo.GetWinWromFile(true, "Level1"));
-        Assert.False(WinInfo.GetWinWromFile(false, "Level1"));
+        Assert.True(WinInfo.GetWinFromFile(true, "Level1"));
+        Assert.False(WinInfo.GetWinFromFile(false, "Level1"));
     }
 
     [Fact]
@@ -152,10 +152,10 @@ public class LevelTests : SceneTest
         Put(level, V(-1, 3, 2), BlockType.Campfire);
         Put(level, V(1, 3, 2), BlockType.Campfire);
         Paint(level, V(1, 3, 2), V(-1, 0, 0), FaceContents.FaceType.Grate);
-        Assert.False(WinInfo.GetWinWromFile(false, "Toast"));
+        Assert.False(WinInfo.GetWinFromFile(false, "Toast"));
         Step(0, 1);
         Assert.Equal(Level.WinState.Win, level.winState);
-        Assert.True(WinInfo.GetWinWromFile(false, "Toast"));
+        Assert.True(WinInfo.GetWinFromFile(false, "Toast"));
         Assert.False(Step(0, -1));
     }
 
