@@ -416,7 +416,6 @@ public class BlockContents
             {
                 for (int zi = 0; zi < 2; zi++)
                 {
-                    int materialIdx = GetMallowIdx(xi, yi, zi);
                     int lvlSum = 0;
 
                     lvlSum += burnLevel[new FaceDirection(new Vector3Int(xi > 0 ? 1 : -1, 0, 0)).Idx()];
