@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 using static BlockContents;
 
-// The jobs of the game, each run through the host as a player runs it.
-public class JobTests : SceneTest
+// What the game does, each run through the host as a player runs it.
+public class GameTests : SceneTest
 {
     BlockContents Cursor { get { return game.level[game.cursor.currentPos]; } }
 
